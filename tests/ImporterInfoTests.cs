@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -51,7 +52,7 @@ namespace pellenix.publisher.core.importerproperties
             Assert.Equal(Enum.GetNames(typeof(DayOfWeek)), firstDay.Values);
             Assert.Equal("Monday", firstDay.Value);
 
-            var data = TypeHelper.GetDependencyData(info.ImporterOptions);
+            List<IDependencyPropertyInfo> data = TypeHelper.GetDependencyData(info.ImporterOptions);
             Assert.Equal(info.ImporterOptions.Cast<IDependencyPropertyInfo>(), data);
             Assert.NotSame(data, TypeHelper.GetDependencyData(info.ImporterOptions));
         }
