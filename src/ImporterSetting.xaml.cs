@@ -158,9 +158,19 @@ namespace pellenix.publisher.core.importerproperties
                 if (File.Exists(m_savePath))
                 {
                     // Saved values are merged into the defaults from the importer file. Importers
-                    // or options absent from the saved file keep their defaults.
-                    XDocument newXDoc = XDocument.Load(m_savePath);
-                    UpdateImporterValues(newXDoc);
+                    // or options absent from the saved file keep their defaults, and a file that
+                    // cannot be read leaves all of them at their defaults.
+                    try
+                    {
+                        XDocument newXDoc = XDocument.Load(m_savePath);
+                        UpdateImporterValues(newXDoc);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(string.Format("Saved importer properties could not be loaded: [{1}]{0}{2}",
+                            Environment.NewLine, m_savePath, ex.Message),
+                            "Importer Properties", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
                     // The dictionary is rebuilt in DisplayName order so that the combo box, which
                     // is filled by enumerating it, lists importers alphabetically. This happens
                     // only when an options file exists.
@@ -266,9 +276,10 @@ namespace pellenix.publisher.core.importerproperties
         }
 
         /// <summary>
-        /// This sums the hash codes of every option value's text, with null counted as the empty
-        /// string. The sum does not depend on the order of importers or options. It is only ever
-        /// compared with a baseline computed in the same run, to detect whether anything changed.
+        /// This combines the hash codes of every option value's text, with null counted as the empty
+        /// string, weighted by position so that values swapped between options change the result. It
+        /// is only ever compared with a baseline computed in the same run, to detect whether anything
+        /// changed.
         /// </summary>
         private long CalculateCheckSum(Dictionary<int, ImporterInfo> importers)
         {
@@ -278,9 +289,9 @@ namespace pellenix.publisher.core.importerproperties
                 foreach (ImporterOption importerOption in importerData.ImporterOptions)
                 {
                     if (importerOption.Value != null)
-                        result += importerOption.Value.ToString().GetHashCode();
+                        result = result * 31 + importerOption.Value.ToString().GetHashCode();
                     else
-                        result += string.Empty.GetHashCode();
+                        result = result * 31 + string.Empty.GetHashCode();
                 }
             }
             return result;
@@ -457,8 +468,8 @@ namespace pellenix.publisher.core.importerproperties
                     m_savePath,
                     Environment.NewLine, ex.Message),
                     "Importer Properties", MessageBoxButton.OK, MessageBoxImage.Error);
-                // On failure the error has already been shown to the user. The caller only updates
-                // its status text.
+                // On failure the error has already been shown to the user. Apply updates its status
+                // text, and OK keeps the window open.
                 return false;
             }
 
@@ -539,7 +550,7 @@ namespace pellenix.publisher.core.importerproperties
             long newCheckSum = CalculateCheckSum(m_importers);
 
             // Closing with OK asks to save only when the checksum differs from the baseline.
-            // Cancel keeps the window open, and No closes without saving.
+            // Cancel, or Yes with a failed save, keeps the window open, and No closes without saving.
             if (m_checkSum != newCheckSum)
             {
                 MessageBoxResult result = MessageBox.Show(string.Format("Some properties have been updated.{0}" +
@@ -551,7 +562,8 @@ namespace pellenix.publisher.core.importerproperties
                     case MessageBoxResult.Cancel:
                         return;
                     case MessageBoxResult.Yes:
-                        SaveProperties();
+                        if (!SaveProperties())
+                            return;
                         break;
                 }
             }
