@@ -26,7 +26,7 @@ namespace pellenix.publisher.core.importerproperties
 
         readonly string m_savePath;
 
-        readonly XNamespace m_ai = "http://www.pellenix.com/namespaces/importers";
+        readonly XNamespace m_nsImporters = "http://www.pellenix.com/namespaces/importers";
         private string m_appContext = string.Empty;
 
         private Dictionary<int, ImporterInfo> m_importers = new Dictionary<int, ImporterInfo>();
@@ -80,10 +80,10 @@ namespace pellenix.publisher.core.importerproperties
             // A licence specific to the context is preferred over the shared one. For example, the
             // context "Web" looks for "PubCoreWeb.al" before "PubCore.al". An empty context
             // resolves to the shared file.
-            string lFile = Path.Combine(currDir, m_applicationName + m_appContext + ".al");
+            string contextLicensePath = Path.Combine(currDir, m_applicationName + m_appContext + ".al");
 
-            if (File.Exists(lFile))
-                defaultLicensePath = lFile;
+            if (File.Exists(contextLicensePath))
+                defaultLicensePath = contextLicensePath;
 
             if(!File.Exists(defaultLicensePath))
             {
@@ -127,10 +127,10 @@ namespace pellenix.publisher.core.importerproperties
 
             try
             {
-                string currAssemblyFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "PubCore.importers");
-                if (File.Exists(currAssemblyFilePath))
+                string importersFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "PubCore.importers");
+                if (File.Exists(importersFilePath))
                 {
-                    XDocument xmlDoc = XDocument.Load(currAssemblyFilePath);
+                    XDocument xmlDoc = XDocument.Load(importersFilePath);
                     // A missing root element makes the parse return false, and the window then
                     // shows "No importers detected".
                     m_isDataParsed = ParseImporterXml(xmlDoc);
@@ -138,7 +138,7 @@ namespace pellenix.publisher.core.importerproperties
                 else
                 {
                     MessageBox.Show(string.Format("Unable to retrieve importer properties XML: [{1}]{0}Application will be closed.",
-                    Environment.NewLine, currAssemblyFilePath),
+                    Environment.NewLine, importersFilePath),
                     "Importer Properties", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
@@ -316,12 +316,12 @@ namespace pellenix.publisher.core.importerproperties
             {
                 foreach (XElement rootNode in applicationNode.Descendants(nsLicensing + "importer"))
                 {
-                    ImporterInfo pubCoreInfo = new ImporterInfo(rootNode, false);
+                    ImporterInfo licensedImporter = new ImporterInfo(rootNode, false);
                     // When an ID appears twice in the licence, the first correct entry is kept and
                     // later ones are ignored.
-                    if (pubCoreInfo.IsCorrect && !result.ContainsKey(pubCoreInfo.ID))
+                    if (licensedImporter.IsCorrect && !result.ContainsKey(licensedImporter.ID))
                     {
-                        result.Add(pubCoreInfo.ID, pubCoreInfo);
+                        result.Add(licensedImporter.ID, licensedImporter);
                     }
                 }
             }
@@ -336,10 +336,10 @@ namespace pellenix.publisher.core.importerproperties
         /// <returns></returns>
         private bool ParseImporterXml(XDocument impFileXml)
         {
-            XElement foundImporters = impFileXml.Element(m_ai + "importers");
+            XElement foundImporters = impFileXml.Element(m_nsImporters + "importers");
             if (foundImporters != null) // a root element found, continue parsing
             {
-                foreach (XElement rootNode in foundImporters.Descendants(m_ai + "importer"))
+                foreach (XElement rootNode in foundImporters.Descendants(m_nsImporters + "importer"))
                 {
                     ImporterInfo importerInfo = new ImporterInfo(rootNode, false);
                     // An importer is kept only when it is correct, has an ID other than 25, and is
@@ -374,10 +374,10 @@ namespace pellenix.publisher.core.importerproperties
         /// <param name="localFileXml">The local file XML.</param>
         private void UpdateImporterValues(XDocument localFileXml)
         {
-            XElement foundImporters = localFileXml.Element(m_ai + "importers");
+            XElement foundImporters = localFileXml.Element(m_nsImporters + "importers");
             if (foundImporters != null) // a root element found, continue parsing
             {
-                foreach (XElement rootNode in foundImporters.Descendants(m_ai + "importer"))
+                foreach (XElement rootNode in foundImporters.Descendants(m_nsImporters + "importer"))
                 {
                     ImporterInfo newInfo = new ImporterInfo(rootNode, true);
                     if (newInfo.IsCorrect && m_importers.ContainsKey(newInfo.ID))
@@ -441,7 +441,7 @@ namespace pellenix.publisher.core.importerproperties
             // The whole file is rewritten from the in-memory importers, so every importer shown is
             // saved, not just the one selected.
             XDocument xdoc = new XDocument(new XDeclaration("1.0", "UTF-8", null));
-            XElement root = new XElement(m_ai + "importers");
+            XElement root = new XElement(m_nsImporters + "importers");
             xdoc.Add(root);
 
             foreach (XElement node in
