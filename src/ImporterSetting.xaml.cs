@@ -69,8 +69,6 @@ namespace pellenix.publisher.core.importerproperties
                 this.Title = string.Format("Importer Settings for {0}", m_appContext);
             }
 
-            string applicationName = m_applicationName;
-
             string currDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             string sharedDataFolderPath = ApplicationInfo.GetApplicationDataFolder(Assembly.GetExecutingAssembly(), m_applicationName);
@@ -123,7 +121,7 @@ namespace pellenix.publisher.core.importerproperties
 
             // Each context gets its own options file in the shared data folder. For example, "Web"
             // gives "PubCoreWeb.options", and an empty context gives "PubCore.options".
-            m_savePath = Path.Combine(sharedDataFolderPath, string.Format("{0}{1}.options", applicationName, m_appContext));
+            m_savePath = Path.Combine(sharedDataFolderPath, string.Format("{0}{1}.options", m_applicationName, m_appContext));
 
             try
             {
@@ -151,7 +149,7 @@ namespace pellenix.publisher.core.importerproperties
 
             // The editing controls are enabled only when parsing succeeded and at least one
             // licensed importer with options was kept.
-            if (m_isDataParsed && m_importers.Count() > 0)
+            if (m_isDataParsed && m_importers.Count > 0)
             {
                 EnableWorkingState(true);
 
@@ -308,7 +306,6 @@ namespace pellenix.publisher.core.importerproperties
             // which makes the constructor stop.
             XElement applicationNode =
                 licenseFileXml.Root.Descendants(nsLicensing + "application")
-                .Cast<XElement>()
                 .Where(appNode => appNode.Attribute("name").Value.CompareTo(m_applicationName) == 0)
                 .FirstOrDefault();
 
