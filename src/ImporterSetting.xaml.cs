@@ -125,7 +125,7 @@ namespace pellenix.publisher.core.importerproperties
 
             try
             {
-                string importersFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "PubCore.importers");
+                string importersFilePath = Path.Combine(currDir, m_applicationName + ".importers");
                 if (File.Exists(importersFilePath))
                 {
                     XDocument xmlDoc = XDocument.Load(importersFilePath);
